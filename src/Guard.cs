@@ -361,14 +361,14 @@ public class Guard : Defence
     {
         List<Tile> closest = new List<Tile>();
         // If we already have a LoS, don't both pathfinding anywhere.
-        if (CanSeeLocation(view, start, half:true))
+        if (CanSeeLocation(view, start, ignoreAngle:true))
             return closest;
         for (int x = 0; x < Level.instance.width; x++)
             for (int y = 0; y < Level.instance.height; y++)
             {
                 Tile t = Level.instance.GetTile(x, y);
                 // We don't need to pathfind if this IS the start tile.
-                if (t == start || !t.passable || !CanSeeLocation(view, t, half:true))
+                if (t == start || !t.passable || !CanSeeLocation(view, t, ignoreAngle:true))
                     continue;
                 List<Tile> path = ExtendPath(start, t);
                 if (path != null)
