@@ -285,6 +285,7 @@ public class Guard : Defence
     {
         base.Reset();
         path_iterator = null;
+        patrol_iterator = null;
         waitTime = 0.5f;
     }
 
