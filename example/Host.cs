@@ -177,8 +177,10 @@ public static class Host {
 				continue;
 			}
 			char glyph = Glyph(r);
-			if (glyph != '\0' && (!cells.ContainsKey(cell) || p.z <= cells[cell].z)) {
-				cells[cell] = (p.z, glyph);
+			// A route arrow sits under the node marker on the same tile.
+			float z = "<>^v".IndexOf(glyph) >= 0 ? p.z + 0.01f : p.z;
+			if (glyph != '\0' && (!cells.ContainsKey(cell) || z <= cells[cell].z)) {
+				cells[cell] = (z, glyph);
 			}
 		}
 		if (cells.Count == 0) {
