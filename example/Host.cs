@@ -43,17 +43,17 @@ public static class Host {
 				return Press(string.Join(" ", words.Skip(1)));
 			case "click":
 			case "rclick":
-				Click(words[0] == "click" ? 0 : 1, TileOnScreen(n[0], n[1]));
+				Click(words[0] == "click" ? 0 : 1, () => TileOnScreen(n[0], n[1]));
 				return "";
 			case "drag":
-				Drag(TileOnScreen(n[0], n[1]), TileOnScreen(n[2], n[3]));
+				Drag(() => TileOnScreen(n[0], n[1]), () => TileOnScreen(n[2], n[3]));
 				return "";
 			case "hover":
 				Input.mousePosition = TileOnScreen(n[0], n[1]);
 				Frames(1);
 				return "";
 			case "mclick":
-				Click(0, new Vector3(n[0], n[1], 0));
+				Click(0, () => new Vector3(n[0], n[1], 0));
 				return "";
 			case "key":
 				string[] keys = words[1].Split('+').Select(k => k.Replace('_', ' ')).ToArray();
@@ -81,18 +81,23 @@ public static class Host {
 		return Camera.main.WorldToScreenPoint(new Vector3((x + 0.5f) * Tile.size, (y + 0.5f) * Tile.size, 0));
 	}
 
-	static void Click(int button, Vector3 at) {
-		Input.mousePosition = at;
+	// The mouse moves there for a frame first; the spot is taken again after it, as a scene's
+	// first frame may still move the camera.
+	static void Click(int button, Func<Vector3> at) {
+		Input.mousePosition = at();
 		Frames(1);
+		Input.mousePosition = at();
 		Input.SetMouseButton(button, true);
 		Frames(1);
 		Input.SetMouseButton(button, false);
 		Frames(1);
 	}
 
-	static void Drag(Vector3 from, Vector3 to) {
-		Input.mousePosition = from;
+	static void Drag(Func<Vector3> start, Func<Vector3> end) {
+		Input.mousePosition = start();
 		Frames(1);
+		Vector3 from = start(), to = end();
+		Input.mousePosition = from;
 		Input.SetMouseButton(0, true);
 		Frames(1);
 		for (int step = 1; step <= 10; step++) {

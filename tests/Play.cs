@@ -73,6 +73,17 @@ public abstract class Play : IDisposable {
 		Host.Boot("level1");
 	}
 
+	/// <summary>Runs frames until the condition holds; false when it never did within max frames.</summary>
+	protected static bool Until(Func<bool> condition, int max = 900) {
+		for (int i = 0; i < max; i++) {
+			if (condition()) {
+				return true;
+			}
+			Engine.Frame();
+		}
+		return condition();
+	}
+
 	protected static Tile At(int x, int y) {
 		return Level.instance.GetTile(x, y);
 	}
