@@ -30,7 +30,6 @@ namespace UnityEngine {
 
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 		public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).magnitude < 1e-5f; }
 		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
@@ -57,9 +56,6 @@ namespace UnityEngine {
 			this.x = x;
 			this.y = y;
 			this.z = z;
-		}
-
-		public Vector3(float x, float y) : this(x, y, 0) {
 		}
 
 		public static Vector3 zero {
@@ -133,7 +129,6 @@ namespace UnityEngine {
 		}
 
 		public static Color white { get { return new Color(1, 1, 1); } }
-		public static Color black { get { return new Color(0, 0, 0); } }
 		public static Color red { get { return new Color(1, 0, 0); } }
 		public static Color green { get { return new Color(0, 1, 0); } }
 		public static Color yellow { get { return new Color(1, 0.92f, 0.016f); } }
@@ -164,7 +159,6 @@ namespace UnityEngine {
 		public static float Max(float a, float b) { return Math.Max(a, b); }
 		public static int Max(int a, int b) { return Math.Max(a, b); }
 		public static float Sign(float f) { return f >= 0 ? 1f : -1f; }
-		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Clamp(float value, float min, float max) { return Math.Max(min, Math.Min(max, value)); }
 		// Unity rounds halves to even.

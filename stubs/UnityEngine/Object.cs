@@ -47,10 +47,6 @@ namespace UnityEngine {
 			return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 		}
 
-		public override string ToString() {
-			return name + " (" + GetType().Name + ")";
-		}
-
 		public static Object Instantiate(Object original) {
 			return Engine.Clone(original);
 		}
@@ -81,9 +77,6 @@ namespace UnityEngine {
 		internal bool keepOnLoad;
 		internal readonly int order;
 		public string tag = "Untagged";
-
-		public GameObject() : this("New Game Object") {
-		}
 
 		public GameObject(string name, params Type[] types) {
 			this.name = name;
@@ -246,7 +239,6 @@ namespace UnityEngine {
 
 		public Quaternion localRotation {
 			get { return new Quaternion(euler); }
-			set { localEulerAngles = value.eulerAngles; }
 		}
 
 		static float Wrap(float angle) {

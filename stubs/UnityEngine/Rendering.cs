@@ -137,7 +137,7 @@ namespace UnityEngine {
 	public enum FontStyle { Normal, Bold }
 
 	public class GUIStyleState {
-		public Color textColor = Color.black;
+		public Color textColor;
 	}
 
 	public class GUIContent {
