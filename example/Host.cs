@@ -140,6 +140,10 @@ public static class Host {
 		}
 		text.AppendLine();
 		ShowMap(text);
+		foreach (LineRenderer line in Live<LineRenderer>().Where(l => l.startColor.a > 0)) {
+			Func<Vector3, string> tile = p => "(" + Mathf.FloorToInt(p.x / Tile.size) + ", " + Mathf.FloorToInt(p.y / Tile.size) + ")";
+			text.AppendLine("Catch line: " + tile(line.positions[0]) + " to " + tile(line.positions[1]));
+		}
 		ShowUI(text);
 		if (GUI.labels.Count > 0) {
 			text.AppendLine("GUI: " + string.Join(" | ", GUI.labels));

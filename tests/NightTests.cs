@@ -50,6 +50,7 @@ public class NightTests : Play {
 		string caught = Run("frames 1", "show");
 		Assert.Contains("Sounds: AlertSound", caught);
 		Assert.Matches("  1 .{8}!", caught);
+		Assert.Contains("Catch line: (8, 1) to (" + thief.x + ", 1)", caught);
 		Run("frames 31");
 		Assert.False(thief.gameObject.activeSelf);
 		Assert.NotNull(At(4, 3).valuable);

@@ -106,12 +106,14 @@ namespace UnityEngine {
 		public void SetActive(bool value) {
 			bool was = activeInHierarchy;
 			active = value;
+			Engine.version++;
 			if (!was && activeInHierarchy) {
 				Engine.AwakeTree(this);
 			}
 		}
 
 		internal Component Attach(Component c) {
+			Engine.version++;
 			c.owner = this;
 			components.Add(c);
 			return c;

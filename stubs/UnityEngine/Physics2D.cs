@@ -36,7 +36,14 @@ namespace UnityEngine {
 	public static class Physics2D {
 		internal static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 
+		static List<Collider2D> cached;
+		static int cachedVersion = -1;
+
+		// The active colliders, found again only after objects were added, shown, hidden or destroyed.
 		static List<Collider2D> Colliders() {
+			if (cachedVersion == Engine.version) {
+				return cached;
+			}
 			List<Collider2D> list = new List<Collider2D>();
 			foreach (GameObject go in Engine.objects) {
 				foreach (Component c in go.components) {
@@ -45,7 +52,8 @@ namespace UnityEngine {
 					}
 				}
 			}
-			return list;
+			cachedVersion = Engine.version;
+			return cached = list;
 		}
 
 		/// <summary>Sends OnTriggerEnter2D/Exit2D for trigger pairs that began or stopped overlapping.</summary>
