@@ -43,11 +43,11 @@ public class SecurityCamera : Structure {
 	}
 
 	void Update() {
-		if (Level.instance == null || Level.instance.Paused || Terminal == null) {
+		if (Level.instance.Paused || Terminal == null) {
 			return;
 		}
 		// Captured intruders, and ones gone back to the pool, are no longer watched.
-		inRange.RemoveAll(i => i == null || !i.IsActive());
+		inRange.RemoveAll(i => !i.IsActive());
 		foreach (Intruder intruder in inRange) {
 			if (CanSeeLocation(intruder)) {
 				Terminal.Alert(intruder);

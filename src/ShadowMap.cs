@@ -34,18 +34,11 @@ public class ShadowMap : MonoBehaviour {
 	/// tile; the defence's own tile is always lit.
 	/// </summary>
 	public void LightTiles(Vector3 position, float radius, float directionDegrees, float coneAngleRadians) {
-		if (lit == null) {
-			return;
-		}
 		float half = Tile.size / 2f;
 		Vector2 from = new Vector2(position.x + half, position.y + half);
 		float halfCone = coneAngleRadians * 180f / Mathf.PI / 2f;
 
-		int ox = Mathf.RoundToInt(position.x / Tile.size);
-		int oy = Mathf.RoundToInt(position.y / Tile.size);
-		if (InBounds(ox, oy)) {
-			lit[ox, oy] = true;
-		}
+		lit[Mathf.RoundToInt(position.x / Tile.size), Mathf.RoundToInt(position.y / Tile.size)] = true;
 
 		// Only the tiles in the square around the circle are looked at.
 		int minX = Mathf.Max(0, Mathf.FloorToInt((from.x - radius) / Tile.size));
@@ -84,15 +77,9 @@ public class ShadowMap : MonoBehaviour {
 	}
 
 	public void UpdateLight() {
-		if (lit == null) {
-			return;
-		}
 		for (int i = 0; i < level.width; i++) {
 			for (int j = 0; j < level.height; j++) {
-				Tile t = level.GetTile(i, j);
-				if (t != null && t.floor != null) {
-					t.floor.color = lit[i, j] ? litColour : unlitColour;
-				}
+				level.GetTile(i, j).floor.color = lit[i, j] ? litColour : unlitColour;
 			}
 		}
 	}
@@ -102,21 +89,14 @@ public class ShadowMap : MonoBehaviour {
 		RaycastHit2D[] hits = Physics2D.RaycastAll(from, dir.normalized, distance);
 		foreach (RaycastHit2D hit in hits) {
 			GameObject go = hit.collider.gameObject;
-			if (go.tag == "Opaque" && (target.wall == null || go != target.wall.gameObject)) {
+			if (go.tag == "Opaque" && go != target.wall.gameObject) {
 				return true;
 			}
 		}
 		return false;
 	}
 
-	private bool InBounds(int i, int j) {
-		return i >= 0 && j >= 0 && i < level.width && j < level.height;
-	}
-
 	private void SetAll(bool value) {
-		if (lit == null) {
-			return;
-		}
 		for (int i = 0; i < lit.GetLength(0); i++) {
 			for (int j = 0; j < lit.GetLength(1); j++) {
 				lit[i, j] = value;

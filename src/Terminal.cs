@@ -47,8 +47,6 @@ public class Terminal : Structure {
 	/// A camera has seen this intruder: the guard gives chase, unless it is chasing already.
 	/// </summary>
 	public void Alert(Intruder intruder) {
-		if (guard != null && intruder != null) {
-			guard.Chase(intruder);
-		}
+		guard.Chase(intruder);
 	}
 }

@@ -21,14 +21,14 @@ public class TerminalGuard : Guard {
 	/// while the level is paused, or when the tile can't be reached.
 	/// </summary>
 	public void Chase(Intruder intruder) {
-		if (chasing || intruder == null || Level.instance.Paused) {
+		if (chasing || Level.instance.Paused) {
 			return;
 		}
 		Level level = Level.instance;
 		Tile here = level.SafeGetTile(x, y);
 		Tile target = level.SafeGetTile(intruder.x, intruder.y);
 		Tile chair = Origin;
-		if (here == null || target == null || chair == null || target == here) {
+		if (target == here) {
 			return;
 		}
 		List<Tile> there = ExtendPath(here, target);

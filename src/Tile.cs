@@ -200,13 +200,7 @@ public class Tile : MonoBehaviour {
 	/// beside it.
 	/// </summary>
 	public void SetCollider(bool left, bool right, bool up, bool down) {
-		if (wall == null) {
-			return;
-		}
 		BoxCollider2D box = wall.GetComponent<BoxCollider2D>();
-		if (box == null) {
-			return;
-		}
 		float centre = size / 2f;
 		float minX = left ? 0f : centre - coreHalf;
 		float maxX = right ? size : centre + coreHalf;
@@ -220,9 +214,6 @@ public class Tile : MonoBehaviour {
 	// A wall shows white; a door shows its tint, half transparent while unlocked. Plain floor hides
 	// the wall sprite and its collider.
 	private void UpdateWallSprite() {
-		if (wall == null) {
-			return;
-		}
 		wall.gameObject.SetActive(!passable || isDoor);
 		if (!passable) {
 			wall.color = Color.white;

@@ -8,29 +8,13 @@ using UnityEngine.UI;
 using System.Globalization;
 
 public class TileTooltip : MonoBehaviour {
-	private Text text;
-
-	private Text Label {
-		get {
-			if (text == null) {
-				text = GetComponent<Text>();
-				if (text == null) {
-					text = GetComponentInChildren<Text>();
-				}
-			}
-			return text;
-		}
-	}
+	private Text label;
 
 	void Awake() {
-		text = Label;
+		label = GetComponent<Text>();
 	}
 
 	public void SetTile(Tile t) {
-		Text label = Label;
-		if (label == null) {
-			return;
-		}
 		string tip = null;
 		if (t != null) {
 			if (t.valuable != null) {
