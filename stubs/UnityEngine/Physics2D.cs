@@ -65,7 +65,7 @@ namespace UnityEngine {
 					continue;
 				}
 				foreach (Collider2D b in all) {
-					if (b != a && b.gameObject != a.gameObject && (!b.isTrigger || a.order() < b.order()) && Overlap(a, b)) {
+					if (b != a && b.gameObject != a.gameObject && (!b.isTrigger || a.gameObject.order < b.gameObject.order) && Overlap(a, b)) {
 						now.Add((a, b));
 					}
 				}
@@ -83,10 +83,6 @@ namespace UnityEngine {
 				}
 			}
 			touching = now;
-		}
-
-		static int order(this Collider2D c) {
-			return c.GetHashCode();
 		}
 
 		static void Tell(Collider2D target, string message, Collider2D other) {
