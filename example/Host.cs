@@ -216,7 +216,7 @@ public static class Host {
 		List<(Vector3 at, string item)> items = new List<(Vector3, string)>();
 		foreach (Button b in Live<Button>()) {
 			Image image = b.GetComponent<Image>();
-			bool labelled = LabelOf(b) != b.name || Live<Text>().Any(t => t.transform.parent == b.transform);
+			bool labelled = Live<Text>().Any(t => t.transform.parent == b.transform);
 			if (b.enabled && (labelled || (image != null && image.sprite != null))) {
 				string sprite = !labelled && image.sprite != null ? " " + image.sprite.name : "";
 				items.Add((b.transform.position, "[" + LabelOf(b) + sprite + "]" + (b.interactable ? "" : " (disabled)")));
