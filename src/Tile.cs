@@ -127,21 +127,11 @@ public class Tile : MonoBehaviour {
 		get {
 			List<Tile> result = new List<Tile>();
 			Level level = Level.instance;
-			Tile t = level.SafeGetTile(x - 1, y);
-			if (t != null) {
-				result.Add(t);
-			}
-			t = level.SafeGetTile(x + 1, y);
-			if (t != null) {
-				result.Add(t);
-			}
-			t = level.SafeGetTile(x, y - 1);
-			if (t != null) {
-				result.Add(t);
-			}
-			t = level.SafeGetTile(x, y + 1);
-			if (t != null) {
-				result.Add(t);
+			Tile[] beside = { level.SafeGetTile(x - 1, y), level.SafeGetTile(x + 1, y), level.SafeGetTile(x, y - 1), level.SafeGetTile(x, y + 1) };
+			foreach (Tile t in beside) {
+				if (t != null) {
+					result.Add(t);
+				}
 			}
 			return result;
 		}
