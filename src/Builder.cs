@@ -195,17 +195,17 @@ public class Builder : MonoBehaviour {
 		// something is present.
 		if (Input.GetKey(KeyCode.Backspace)) {
 			if (valuables [sx, sy] != null) {
-				Destroy (valuables [sx, sy]);
+				Destroy (valuables [sx, sy].gameObject);
 				valuables [sx, sy] = null;
 				this.RemoveFromPosition ("valuables", sx, sy);
 			}
 			if (entrances [sx, sy] != null) {
-				Destroy (entrances [sx, sy]);
+				Destroy (entrances [sx, sy].gameObject);
 				entrances [sx, sy] = null;
 				this.RemoveFromPosition ("entrances", sx, sy);
 			}
 			if (exits [sx, sy] != null) {
-				Destroy (exits [sx, sy]);
+				Destroy (exits [sx, sy].gameObject);
 				exits [sx, sy] = null;
 				this.RemoveFromPosition ("exits", sx, sy);
 			}

@@ -312,11 +312,17 @@ public class Guard : Defence
             {
                 if (node.tile == start) continue;
 
-                // Walk nodes put the guard at that tile.
+                // Walk nodes put the guard at that tile. One that no route reaches adds no steps,
+                // and the guard takes it where it stands, as with a look node.
                 if (node.nodeType == PatrolNode.Type.WALK)
                 {
-                    path.AddRange(ExtendPath(start, node.tile));
-                    start = node.tile;
+                    List<Tile> leg = ExtendPath(start, node.tile);
+                    node.objective = leg == null ? start : null;
+                    if (leg != null)
+                    {
+                        path.AddRange(leg);
+                        start = node.tile;
+                    }
                 }
                 // Look nodes put the guard as close as possible to the node while looking at it.
                 else if (node.nodeType == PatrolNode.Type.LOOK)

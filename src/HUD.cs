@@ -430,7 +430,9 @@ public class HUD : MonoBehaviour{
         if (alertTimer > 0 && alertText != string.Empty)
         {
             // Fade in/out to keep the alert from suddenly appearing/disappearing.
-            alertTimer -= Time.deltaTime;
+            // OnGUI runs for several events a frame; the timer counts down on the repaint alone.
+            if (Event.current.type == EventType.Repaint)
+                alertTimer -= Time.deltaTime;
             Color originalColor = GUI.color;
             Color col = originalColor;
             if (alertTimer < alertDuration / 10)

@@ -104,8 +104,8 @@ public class Intruder : MonoBehaviour {
         //Note: We've assumed that it is impossible to exit the map without 
         //finding a door from the starting location
         Vector3 pos = this.transform.localPosition;
-        int px = Mathf.FloorToInt(pos.x / Level.TILE_SIZE);
-        int py = Mathf.CeilToInt(this.transform.localPosition.y / Level.TILE_SIZE);
+        int px = Mathf.RoundToInt(pos.x / Level.TILE_SIZE);
+        int py = Mathf.RoundToInt(this.transform.localPosition.y / Level.TILE_SIZE);
 
         PathTile start = tiles[px, py];
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using System.Linq;
 
 public class Level : MonoBehaviour {
     public const float TILE_SIZE = 0.64f;
@@ -315,7 +316,7 @@ public class Level : MonoBehaviour {
             structures.Add(camera);
             camera.Origin = tile;
             tile.structure = camera;
-            camera.Terminal = GetListOfDefence<Terminal>()[0];
+            camera.Terminal = GetListOfDefence<Terminal>().FirstOrDefault();
             camera.Init();
         }else if(budget < entityFactory.GetCost<SecurityCamera>()) {
             LevelUIManager.instance.PushAlert("You can't afford that right now");
@@ -369,6 +370,7 @@ public class Level : MonoBehaviour {
             if(typeof(Terminal) == s.GetType()) {
                 Terminal t = (Terminal)s;
                 t.ChairTile.structure = null;
+                t.Origin.structure = null;
                 RemoveGuardAt(t.Origin.Down);
             }
             tile.structure = null;

@@ -174,6 +174,7 @@ public class LevelUIManager : MonoBehaviour
 
 				if (Input.GetMouseButtonDown (0)) {
 						clickdown = worldPos;
+						clickDownTile = null;
 						// The minimap test, in screen pixels, comes first, so a press there never
 						// records clickDownTile.
 						if (Input.mousePosition.x < Minimap.SizeOnScreen && Input.mousePosition.y < Minimap.SizeOnScreen) {
@@ -184,9 +185,9 @@ public class LevelUIManager : MonoBehaviour
 				} else if (Input.GetMouseButtonUp (0)) {
 						if (mapClick) {
 								mapClick = false;
-						} else if (clickDownTile == selectedTile && selectedTile.Defence != null && dragAmount > dragThreshold) {
+						} else if (clickDownTile == selectedTile && selectedTile != null && selectedTile.Defence != null && dragAmount > dragThreshold) {
 								Defence movingDef = selectedTile.Defence;
-								Tile newTile = selectedTile;
+								Tile newTile = movingDef.Origin;
 								Tile origTile = newTile;
 
 								if (x < level.width && y < level.height && x >= 0 && y >= 0) {
@@ -302,7 +303,7 @@ public class LevelUIManager : MonoBehaviour
 								Vector3 diff = clickdown - mainCamera.ScreenToWorldPoint (Input.mousePosition);
 								if (diff.magnitude > 0) {
 										dragAmount += diff.magnitude;
-										if (clickDownTile == selectedTile && selectedTile.Defence != null) {
+										if (clickDownTile == selectedTile && selectedTile != null && selectedTile.Defence != null) {
 												if (dragAmount > dragThreshold) {
 														Defence mover = selectedTile.Defence;
 														Vector3 movedTo = worldPos;

@@ -81,8 +81,9 @@ public class Mastermind : MonoBehaviour {
 	private void SpawnIntruder(){
 		Valuable target = pickTarget();
 
-		// With no valuables left nothing spawns, but the stage timer keeps running.
-		if(target != null){
+		// With no valuables left, or no entrance the stage allows, nothing spawns, but the stage
+		// timer keeps running.
+		if(target != null && System.Array.Exists(entrances, e => vents || e.type != "vent")){
 			Intruder intruder = getIntruder();
 			Level.Entrance ent = null;
 			// Redraws random entrances until a usable one is found; vents are rejected unless the
@@ -100,7 +101,8 @@ public class Mastermind : MonoBehaviour {
 
 	/// <summary>
 	/// Draws an integer below the total worth and subtracts each worth in turn, returning the first
-	/// valuable that takes it to zero or below. It returns null only when the list is empty.
+	/// valuable that takes it below zero. It returns null only when the list is empty or worth
+	/// nothing.
 	/// </summary>
 	private Valuable pickTarget(){
 		List<Valuable> valuables = Level.instance.GetValuables();
@@ -114,7 +116,7 @@ public class Mastermind : MonoBehaviour {
 		Valuable retVal = null;
 		foreach(Valuable v in valuables){
 			randNum -= v.worth;
-			if(randNum <= 0){
+			if(randNum < 0){
 				retVal = v;
 				break;
 			}

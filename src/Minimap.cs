@@ -24,8 +24,8 @@ public class Minimap : MonoBehaviour {
 
 	void OnPostRender(){
 		GL.PushMatrix();
-		// A material is built from inline shader text on every render; it draws vertex colours
-		// with alpha blending and no depth writes or culling.
+		// A material is built from inline shader text on every render, and destroyed once drawn;
+		// it draws vertex colours with alpha blending and no depth writes or culling.
 		Material lineMaterial = new Material( "Shader \"Lines/Colored Blended\" {" + 
 		                                     "SubShader { Pass {" + 
 		                                     "    Blend SrcAlpha OneMinusSrcAlpha" +
@@ -139,5 +139,6 @@ public class Minimap : MonoBehaviour {
 		GL.Vertex3(screenOrigin.x, screenOrigin.y, 0);
 		GL.End();
 		GL.PopMatrix();
+		Destroy(lineMaterial);
 	}
 }

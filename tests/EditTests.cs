@@ -55,6 +55,8 @@ public class EditTests : Play {
 		Assert.Null(At(5, 6).structure);
 		Assert.Null(At(5, 5).guard);
 		Assert.Equal(300, Level.instance.Budget);
+		Run("press Terminal", "click 5 5", "press Remove");
+		Assert.True(At(5, 6).Open && At(5, 5).Open);
 		Run("click 3 3", "press Remove");
 		Assert.Empty(Level.instance.GetListOfDefence());
 		Assert.Equal(400, Level.instance.Budget);
@@ -63,7 +65,9 @@ public class EditTests : Play {
 	[Fact]
 	public void DraggingMovesADefenceOnlyOntoAnOpenTile() {
 		Choose("Small Office");
-		Run("click 3 3", "press Guard", "drag 3 3 4 4");
+		Run("drag 18 4 12 4", "click 3 3", "press Guard", "drag 18 4 12 4");
+		Assert.NotNull(At(3, 3).guard);
+		Run("drag 3 3 4 4");
 		Assert.Null(At(3, 3).guard);
 		Assert.Same(At(4, 4).guard, Level.instance.GetListOfDefence<Guard>()[0]);
 
@@ -78,6 +82,9 @@ public class EditTests : Play {
 		Assert.IsType<Terminal>(At(2, 3).structure);
 		Assert.IsType<TerminalGuard>(At(2, 2).guard);
 		Assert.True(At(5, 6).Open && At(5, 5).Open);
+		Run("click 2 2", "drag 2 2 5 6");
+		Assert.IsType<Terminal>(At(5, 6).structure);
+		Assert.True(At(2, 3).Open && At(2, 2).Open);
 	}
 
 	[Fact]
@@ -103,6 +110,14 @@ public class EditTests : Play {
 		Run("press Walk Toggle", "press Route", "click 1 3");
 		Assert.Contains(At(1, 3), guard.WalkNodes);
 		Assert.Equal(At(3, 3), LevelUIManager.instance.selectedTile);
+
+		// No route reaches (5, 1): the guard takes that node where it stands and goes on.
+		Map(100, 9, 9, "#######", "E..$#.#", "###X###");
+		Run("click 1 1", "press Guard", "rclick 5 1", "rclick 2 1", "press Start");
+		guard = At(1, 1).guard;
+		Assert.Contains(At(5, 1), guard.WalkNodes);
+		Assert.Equal(new[] { At(1, 1), At(2, 1), At(2, 1), At(1, 1) }, guard.Path);
+		Assert.True(Until(() => guard.x == 2, 90));
 	}
 
 	[Fact]

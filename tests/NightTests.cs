@@ -37,6 +37,12 @@ public class NightTests : Play {
 		Assert.Contains("Every valuable has been stolen. You lose!", Run("show"));
 		Run("press Restart", "frames 1");
 		Assert.Equal("MainMenu", Engine.SceneName);
+
+		// A vent is the only way in, and this stage keeps vents shut: no one comes.
+		Map(100, 1, 0.1f, "#####", "V.$.X", "#####");
+		Run("click 1 1", "press Guard", "press Start");
+		Assert.True(Until(() => LevelUIManager.instance.EditMode && Level.instance.Stage == 1, 90));
+		Assert.Empty(Level.instance.GetListOfIntruders());
 	}
 
 	[Fact]
@@ -65,6 +71,12 @@ public class NightTests : Play {
 		Run("press Start");
 		Assert.True(Until(() => !At(2, 1).Unlocked, 150));
 		Assert.Equal(2f, At(2, 1).Cost);
+
+		// The next night follows the route as changed in between.
+		Assert.True(Until(() => LevelUIManager.instance.EditMode, 600));
+		Guard guard = At(5, 1).guard;
+		Run("click 5 1", "rclick 6 1", "press Start");
+		Assert.True(Until(() => guard.x == 6, 150));
 	}
 
 	[Fact]

@@ -70,6 +70,8 @@ public abstract class Play : IDisposable {
 			"{\"name\":\"Test\",\"width\":" + rows[0].Length + ",\"height\":" + rows.Length + ",\"budget\":" + budget
 			+ ",\"stages\":[" + stage + "," + stage + "," + stage + "],\"walls\":" + list(walls) + ",\"doors\":" + list(doors)
 			+ ",\"entrances\":" + list(entrances) + ",\"exits\":" + list(exits) + ",\"valuables\":" + list(valuables) + "}");
+		// A boot clears the error count, so what was logged before it is checked here.
+		Assert.Equal(0, Debug.errors);
 		Host.Boot("level1");
 	}
 

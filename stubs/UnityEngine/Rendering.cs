@@ -162,6 +162,16 @@ namespace UnityEngine {
 		}
 	}
 
+	public enum EventType {
+		Repaint,
+	}
+
+	/// <summary>The stand-in sends OnGUI once a frame, as the repaint event.</summary>
+	public class Event {
+		public static readonly Event current = new Event();
+		public EventType type = EventType.Repaint;
+	}
+
 	/// <summary>Labels drawn in OnGUI are recorded for the host; boxes and groups draw nothing.</summary>
 	public static class GUI {
 		public static Color color = Color.white;
