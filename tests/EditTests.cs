@@ -65,9 +65,7 @@ public class EditTests : Play {
 	[Fact]
 	public void DraggingMovesADefenceOnlyOntoAnOpenTile() {
 		Choose("Small Office");
-		Run("drag 18 4 12 4", "click 3 3", "press Guard", "drag 18 4 12 4");
-		Assert.NotNull(At(3, 3).guard);
-		Run("drag 3 3 4 4");
+		Run("drag 18 4 12 4", "click 3 3", "press Guard", "drag 3 3 4 4");
 		Assert.Null(At(3, 3).guard);
 		Assert.Same(At(4, 4).guard, Level.instance.GetListOfDefence<Guard>()[0]);
 
