@@ -177,7 +177,7 @@ public class Guard : Defence
             patrol_iterator.MoveNext();
         }
         PatrolNode patrolNode = patrol_iterator.Current;
-        Vector3 objective = new Vector3(patrolNode.Objective.x * 0.64f, patrolNode.Objective.y * 0.64f, transform.localPosition.z);
+        Vector3 objective = new Vector3(patrolNode.Objective.x * Tile.size, patrolNode.Objective.y * Tile.size, transform.localPosition.z);
         
         // If we're still a little bit away from completing our walk, take a step closer. 
         // How many steps? Let's try to use up all the movement we have for that frame.
@@ -196,8 +196,8 @@ public class Guard : Defence
                 Vector3 current = transform.localPosition;
                 Tile target = path_iterator.Current;
                 Vector3 t = current;
-                t.x = target.x * 0.64f;
-                t.y = target.y * 0.64f;
+                t.x = target.x * Tile.size;
+                t.y = target.y * Tile.size;
                 Vector3 walk = t - current;
                 float distance = walk.magnitude;
 
@@ -239,7 +239,7 @@ public class Guard : Defence
                 patrol_iterator.MoveNext();
             }
             patrolNode = patrol_iterator.Current;
-            objective = new Vector3(patrolNode.Objective.x * 0.64f, patrolNode.Objective.y * 0.64f, transform.localPosition.z);
+            objective = new Vector3(patrolNode.Objective.x * Tile.size, patrolNode.Objective.y * Tile.size, transform.localPosition.z);
         }
 
         Vector3 lookDir = transform.localPosition - originalPosition;

@@ -143,8 +143,8 @@ public class LevelUIManager : MonoBehaviour
 				Vector3 pos = mainCamera.transform.position;
 				// Integer division picks the middle tile, and 0.32 is half a tile. Example: width
 				// 21 gives 10 * 0.64 + 0.32 = 6.72.
-				pos.x = (level.width / 2) * 0.64f + 0.32f;
-				pos.y = (level.height / 2) * 0.64f + 0.32f;
+				pos.x = (level.width / 2) * Tile.size + 0.32f;
+				pos.y = (level.height / 2) * Tile.size + 0.32f;
 				mainCamera.transform.position = pos;
 				editBGMusic.volume = 1.0f;
 				gameBGMusic.volume = 0.0f;
@@ -167,8 +167,8 @@ public class LevelUIManager : MonoBehaviour
 
 				// FloorToInt makes a point just left of the map, such as x = -0.1, give index -1,
 				// which the bounds checks below reject.
-				int x = Mathf.FloorToInt (worldPos.x / 0.64f);
-				int y = Mathf.FloorToInt (worldPos.y / 0.64f);
+				int x = Mathf.FloorToInt (worldPos.x / Tile.size);
+				int y = Mathf.FloorToInt (worldPos.y / Tile.size);
 
 				tileTooltip.SetTile (Level.instance.SafeGetTile (x, y));
 
@@ -348,14 +348,14 @@ public class LevelUIManager : MonoBehaviour
 		/// </summary>
 		private void SetCameraPosition (Vector3 camPos)
 		{
-				if ((float)level.height * 0.64f < camPos.y) {
-						camPos.y = (float)level.height * 0.64f;
+				if (level.height * Tile.size < camPos.y) {
+						camPos.y = level.height * Tile.size;
 				} else if (camPos.y < 0) {
 						camPos.y = 0;
 				}
 
-				if ((float)level.width * 0.64f < camPos.x) {
-						camPos.x = (float)level.width * 0.64f;
+				if (level.width * Tile.size < camPos.x) {
+						camPos.x = level.width * Tile.size;
 				} else if (camPos.x < 0) {
 						camPos.x = 0;
 				}
@@ -369,8 +369,8 @@ public class LevelUIManager : MonoBehaviour
 				// the camera on half the map width.
 				Vector2 clickRatio = Input.mousePosition / Minimap.SizeOnScreen;
 				Vector3 clickLocation = mainCamera.transform.localPosition;
-				clickLocation.x = clickRatio.x * Level.instance.width * 0.64f;
-				clickLocation.y = clickRatio.y * Level.instance.height * 0.64f;
+				clickLocation.x = clickRatio.x * Level.instance.width * Tile.size;
+				clickLocation.y = clickRatio.y * Level.instance.height * Tile.size;
 				SetCameraPosition (clickLocation);
 		}
 

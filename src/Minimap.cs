@@ -55,7 +55,7 @@ public class Minimap : MonoBehaviour {
 
 		// Scales world distances so the longer map side fills the square. Example: a 20x10 level
 		// with screenSize 3.2 gives 3.2 / (20 * 0.64) = 0.25.
-		float canvasScale = screenSize/(Mathf.Max(Level.instance.width, Level.instance.height) * 0.64f);
+		float canvasScale = screenSize/(Mathf.Max(Level.instance.width, Level.instance.height) * Tile.size);
 
 
 
@@ -97,8 +97,8 @@ public class Minimap : MonoBehaviour {
 
 				c.a = 0.5f;
 				
-				Vector2 topLeft = new Vector2(x*0.64f*canvasScale, y*0.64f*canvasScale);
-				Vector2 bottomRight = new Vector2((x+1)*0.64f*canvasScale, (y+1)*0.64f*canvasScale);
+				Vector2 topLeft = new Vector2(x*Tile.size*canvasScale, y*Tile.size*canvasScale);
+				Vector2 bottomRight = new Vector2((x+1)*Tile.size*canvasScale, (y+1)*Tile.size*canvasScale);
 
 				GL.Color(c);
 				GL.Vertex3(topLeft.x, topLeft.y, 0);
