@@ -141,20 +141,11 @@ public class Builder : MonoBehaviour {
 			root.Add ("stages", new JSONArray ());
 			root ["stages"].Add (stage);
 
-			JSONArray walls = new JSONArray ();
-			root.Add ("walls", walls);
-
-			JSONArray doors = new JSONArray ();
-			root.Add ("doors", doors);
-
-			JSONArray valuables = new JSONArray ();
-			root.Add ("valuables", valuables);
-
-			JSONArray entrances = new JSONArray ();
-			root.Add ("entrances", entrances);
-
-			JSONArray exits = new JSONArray ();
-			root.Add ("exits", exits);
+			root.Add ("walls", new JSONArray ());
+			root.Add ("doors", new JSONArray ());
+			root.Add ("valuables", new JSONArray ());
+			root.Add ("entrances", new JSONArray ());
+			root.Add ("exits", new JSONArray ());
 		}
 	}
 	

@@ -295,9 +295,8 @@ public class HUD : MonoBehaviour{
         // Less than 0 is slower.
         else if (i < 0)
         {
-            foreach (float x in Level.Speeds)
+            foreach (float s in Level.Speeds)
             {
-                float s = (float)x;
                 if (s < Level.instance.GameSpeed)
                     speed = s;
             }
@@ -305,9 +304,8 @@ public class HUD : MonoBehaviour{
         // Greater than 1 is faster.
         else if (i > 1)
         {
-            foreach (float x in Level.Speeds)
+            foreach (float s in Level.Speeds)
             {
-                float s = (float)x;
                 if (s > Level.instance.GameSpeed)
                 {
                     speed = s;

@@ -252,8 +252,7 @@ public class LevelUIManager : MonoBehaviour
 														selectedTile.guard.AddWalkingNode (level.GetTile (x, y));
 												}
 
-												Guard routeGuard = selectedTile.guard;
-												pathingGrid.SetPath (routeGuard);
+												pathingGrid.SetPath (selectedTile.guard);
 										}
 								} else if (dragAmount < dragThreshold) {
 										if (selectedTile != level.GetTile (x, y)) {
@@ -417,9 +416,8 @@ public class LevelUIManager : MonoBehaviour
 
 		public void RotateGuardButtonPressed ()
 		{
-				Guard g = selectedTile.guard;
 				// Each press adds a quarter turn; the value is not wrapped here.
-				g.Direction += 90;
+				selectedTile.guard.Direction += 90;
 		}
 
 		public void RotateStructureButtonPressed ()

@@ -40,7 +40,7 @@ public class MainMenu : MonoBehaviour
 						RectTransform tempTransform = temp.GetComponent<RectTransform> ();
 						// posx takes the values -xOffset, 0 and +xOffset, relative to the parent's
 						// x, then wraps to a new row lower by yOffset.
-						tempTransform.position = new Vector3 (posx + ((RectTransform)buttonTransform.parent).transform.position.x, posy, 0.0f);
+						tempTransform.position = new Vector3 (posx + buttonTransform.parent.position.x, posy, 0.0f);
 						if (posx >= xOffset) {
 								posx = -xOffset;
 								posy -= yOffset;

@@ -149,10 +149,9 @@ public class Mastermind : MonoBehaviour {
 	}
 
 	public void SetStage(JSONNode stage){
-		Level level = Level.instance;
 		nextSpawn = 0;
 
-		entrances = level.GetEntrances().ToArray();
+		entrances = Level.instance.GetEntrances().ToArray();
 		spawnTime = stage["spawn_timer"].AsFloat;
 		vents = stage["vents"].AsBool;
 		stageTimer = stage["time"].AsFloat;
