@@ -45,9 +45,9 @@ public class Minimap : MonoBehaviour {
 		screenOrigin.z = 0;
 		float screenSize = screenPos.y - screenOrigin.y;
 
-		Vector3 screenBottomRight =
+		Vector3 screenTopRight =
 			new Vector3(Screen.width, Screen.height, 0);
-		screenBottomRight = camera.ScreenToWorldPoint(screenBottomRight);
+		screenTopRight = camera.ScreenToWorldPoint(screenTopRight);
 
 		// Later vertices are placed relative to the world point at the screen's bottom-left
 		// corner.
@@ -97,14 +97,14 @@ public class Minimap : MonoBehaviour {
 
 				c.a = 0.5f;
 				
-				Vector2 topLeft = new Vector2(x*Tile.size*canvasScale, y*Tile.size*canvasScale);
-				Vector2 bottomRight = new Vector2((x+1)*Tile.size*canvasScale, (y+1)*Tile.size*canvasScale);
+				Vector2 bottomLeft = new Vector2(x*Tile.size*canvasScale, y*Tile.size*canvasScale);
+				Vector2 topRight = new Vector2((x+1)*Tile.size*canvasScale, (y+1)*Tile.size*canvasScale);
 
 				GL.Color(c);
-				GL.Vertex3(topLeft.x, topLeft.y, 0);
-				GL.Vertex3(bottomRight.x, topLeft.y, 0);
-				GL.Vertex3(bottomRight.x, bottomRight.y, 0);
-				GL.Vertex3(topLeft.x, bottomRight.y, 0);
+				GL.Vertex3(bottomLeft.x, bottomLeft.y, 0);
+				GL.Vertex3(topRight.x, bottomLeft.y, 0);
+				GL.Vertex3(topRight.x, topRight.y, 0);
+				GL.Vertex3(bottomLeft.x, topRight.y, 0);
 			}
 		}
 		GL.End();
@@ -125,17 +125,17 @@ public class Minimap : MonoBehaviour {
 		screenOrigin.x = Mathf.Max(0, screenOrigin.x);
 		screenOrigin.y = Mathf.Max(0, screenOrigin.y);
 		
-		screenBottomRight *= canvasScale;
-		screenBottomRight.x = Mathf.Min(screenSize, screenBottomRight.x);
-		screenBottomRight.y = Mathf.Min(screenSize, screenBottomRight.y);
+		screenTopRight *= canvasScale;
+		screenTopRight.x = Mathf.Min(screenSize, screenTopRight.x);
+		screenTopRight.y = Mathf.Min(screenSize, screenTopRight.y);
 		GL.Color(Color.yellow);
 		GL.Vertex3(screenOrigin.x, screenOrigin.y, 0);
-		GL.Vertex3(screenBottomRight.x, screenOrigin.y, 0);
-		GL.Vertex3(screenBottomRight.x, screenOrigin.y, 0);
-		GL.Vertex3(screenBottomRight.x, screenBottomRight.y, 0);
-		GL.Vertex3(screenBottomRight.x, screenBottomRight.y, 0);
-		GL.Vertex3(screenOrigin.x, screenBottomRight.y, 0);
-		GL.Vertex3(screenOrigin.x, screenBottomRight.y, 0);
+		GL.Vertex3(screenTopRight.x, screenOrigin.y, 0);
+		GL.Vertex3(screenTopRight.x, screenOrigin.y, 0);
+		GL.Vertex3(screenTopRight.x, screenTopRight.y, 0);
+		GL.Vertex3(screenTopRight.x, screenTopRight.y, 0);
+		GL.Vertex3(screenOrigin.x, screenTopRight.y, 0);
+		GL.Vertex3(screenOrigin.x, screenTopRight.y, 0);
 		GL.Vertex3(screenOrigin.x, screenOrigin.y, 0);
 		GL.End();
 		GL.PopMatrix();

@@ -85,8 +85,8 @@ public class PathingGrid : MonoBehaviour {
 				
 				// Each arrow is placed on prev and points toward t; its sprite is loaded from
 				// Resources by name for every tile.
-				SpriteRenderer tempRend2 = getSprite(Resources.Load<Sprite>(cornerSpriteName));
-				tempRend2.transform.localPosition = prev.transform.localPosition;
+				SpriteRenderer arrowRend = getSprite(Resources.Load<Sprite>(cornerSpriteName));
+				arrowRend.transform.localPosition = prev.transform.localPosition;
 				
 				prev = t;
 			}
