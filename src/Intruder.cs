@@ -103,10 +103,7 @@ public class Intruder : MonoBehaviour {
     List<PathTile> CreatePath(PathTile goal) {
         //Note: We've assumed that it is impossible to exit the map without 
         //finding a door from the starting location
-        int px = Mathf.RoundToInt(this.transform.localPosition.x / Level.TILE_SIZE);
-        int py = Mathf.RoundToInt(this.transform.localPosition.y / Level.TILE_SIZE);
-
-        PathTile start = tiles[px, py];
+        PathTile start = tiles[x, y];
 
         //A* 
         List<PathTile> closedset = new List<PathTile>(); // The set of nodes already evaluated.
